@@ -1,0 +1,57 @@
+using UnityEngine;
+
+public class DataController : MonoBehaviour
+{
+    void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+
+    void Start()
+    {
+        // Defaults are written only after loading finishes, so existing progress is checked first.
+        PlayerPrefsExt.Load(InitialSetup);
+    }
+
+    void Save()
+    {
+        PlayerPrefsExt.Save();
+    }
+
+    void InitialSetup()
+    {
+        // First run only: every level is set to 0, then the first level to 1.
+        if (!PlayerPrefsExt.HasKey(MapController.levelIds[0]))
+        {
+            foreach (string id in MapController.levelIds)
+            {
+                PlayerPrefsExt.SetInt(id, 0);
+            }
+
+            PlayerPrefsExt.SetInt(MapController.levelIds[0], 1);
+        }
+
+        Application.targetFrameRate = 60;
+    }
+
+    void OnDestroy()
+    {
+        PlayerPrefsExt.UnsubscribeFromEvents();
+    }
+
+    /// <summary>
+    /// Saving on disable and on pause covers both closing and backgrounding on mobile.
+    /// </summary>
+    void OnDisable()
+    {
+        Save();
+    }
+
+    void OnApplicationPause(bool pause)
+    {
+        if (pause)
+        {
+            Save();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Forwards the level screen buttons to static handlers; the empty defaults let them be invoked
+/// with no subscriber.
+/// </summary>
+public class LevelView : MonoBehaviour
+{
+    public static Action onReloadButton = new Action(() =>
+    {
+    });
+    public static Action onMapButton = new Action(() =>
+    {
+    });
+    public void ReloadButton()
+    {
+        LevelView.onReloadButton();
+    }
+
+    public void MapButton()
+    {
+        LevelView.onMapButton();
+    }
+}
