@@ -20,6 +20,7 @@ public class LevelButton : MonoBehaviour
     {
         // Resets the static flag each time the map is built, so a new load can start.
         loading = false;
+        MapCameraController.active = true;
 
         // The first character of levelId is the chapter key, so ids must begin with a single
         // chapter digit.
@@ -67,6 +68,11 @@ public class LevelButton : MonoBehaviour
 
 	private void SetColor()
 	{
+		// Chapters count from 1; the completed body uses the chapter colour at 70% alpha.
+		var color = SettingsManager.Instance.planeColors[LevelLoader.GetChapterId(levelId) - 1];
+		perfectMeshRenderer.material.color = color;
+		color.a = 0.7f;
+		completedMeshRenderer.material.color = color;
 	}
 
     void Start()

@@ -146,7 +146,7 @@ public class LevelLoader : MonoBehaviour
     public IEnumerator StartTutorial(bool fromMainScreen = true)
     {
         this.tutorialActive = true;
-        this.uiAnimator.GoTo((!fromMainScreen) ? UIAnimator.ViewState.SettingsTutorial : UIAnimator.ViewState.Tutorial, true);
+        this.uiAnimator.GoTo((!fromMainScreen) ? UIAnimator.ViewState.SettingsTutorial : UIAnimator.ViewState.MainTutorial, true);
         this.tutorialActiveFromSettings = !fromMainScreen;
         this.currentTutorialIndex = 1;
         string lvlId = LevelLoader.TUTORIAL_LEVEL_PREFIX + this.currentTutorialIndex.ToString();

@@ -313,6 +313,9 @@ public class MapLevelButton : MonoBehaviour
         Locked,
         Available,
         Completed,
-        Perfect
+        Perfect,
+        // LevelButton's names for the saved values 0 and 1.
+        Start = Locked,
+        Incompleted = Available
     }
 }

@@ -16,6 +16,7 @@ public class MusicButton : MonoBehaviour
         // Start.
         this.GetComponent<Animator>().enabled = true;
         this.GetComponent<Animator>().Play(PlayerPrefsExt.GetInt("M") == 1 ? "Down" : "Up");
+        SoundController.Instance.toggleMusic.isOn = !SoundController.Instance.toggleMusic.isOn;
         SoundController.Instance.SwitchMusic();
     }
 }

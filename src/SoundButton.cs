@@ -15,6 +15,7 @@ public class SoundButton : MonoBehaviour
         // The animation is picked from the value before the switch, so "Down" plays when turning
         // it off.
         this.GetComponent<Animator>().Play(PlayerPrefsExt.GetInt("S") == 1? "Down" : "Up");
+        SoundController.Instance.toggleMusic.isOn = SoundController.Instance.toggleSound.isOn = !SoundController.Instance.toggleSound.isOn;
         SoundController.Instance.SwitchSound();
         // Toggling sound also toggles music, so the two stay in step.
         SoundController.Instance.SwitchMusic();

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Settings;
+using static Settings;
 using UnityEngine;
 
 /// <summary>

@@ -226,9 +226,9 @@ public class TutorialPopupController : MonoBehaviour
             while (level.lastClickedPlanesStack.Count > 0)
             {
                 level.lastClickedPlanesStack.Pop().OnClick(
-                    disableInvoke: false,
-                    getColorFromSequence: true,
-                    dreamingOrUndo: false
+                    chain: false,
+                    undo: true,
+                    sound: false
                 );
             }
 
