@@ -81,7 +81,7 @@ public class ArrowButton : MonoBehaviour
 
     void Show(int arg0)
     {
-        hidden = false;
+        hidden = !canBeShowed;
         // Re-enabling still respects the 6_10 gate, so a finished scroll cannot reveal a locked
         // arrow.
         if (!mButton.interactable && canBeShowed)

@@ -157,7 +157,7 @@ namespace UnityEngine
         {
             return type.IsPrimitive || type.IsEnum || type == typeof(string) || type.IsValueType || typeof(Object).IsAssignableFrom(type)
                 || type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-                || (type.IsClass && !type.IsAbstract && type.IsSerializable && !type.Namespace.StartsWith("System"));
+                || (type.IsClass && !type.IsAbstract && type.IsSerializable && !(type.Namespace ?? string.Empty).StartsWith("System"));
         }
     }
 }

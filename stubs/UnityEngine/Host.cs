@@ -556,7 +556,7 @@ namespace UnityEngine
                 {
                     var canvas = target.GetComponentInParent<Canvas>();
                     var raycaster = canvas != null ? canvas.GetComponent<GraphicRaycaster>() : null;
-                    if (selectable.IsInteractable() && (raycaster == null || raycaster.enabled))
+                    if (selectable.IsInteractable() && (raycaster == null || raycaster.enabled) && OnScreen(target.transform, canvas))
                     {
                         answered = true;
                         selectable.Press();
@@ -572,6 +572,18 @@ namespace UnityEngine
             }
             Step();
             return answered;
+        }
+
+        /// <summary>A UI element can be tapped only while it lies within its canvas.</summary>
+        static bool OnScreen(Transform target, Canvas canvas)
+        {
+            var rect = canvas != null ? canvas.transform as RectTransform : null;
+            if (rect == null)
+            {
+                return true;
+            }
+            Vector3 p = rect.InverseTransformPoint(target.position);
+            return Math.Abs(p.x) <= rect.sizeDelta.x / 2 && Math.Abs(p.y) <= rect.sizeDelta.y / 2;
         }
 
         public static void Drag(float dy)
