@@ -40,7 +40,6 @@ public static class Persistent
         }
 
         sound.track = Source("Track", null);
-        sound.track.loop = false;
         sound.tap = Source("Tap", new AudioClip("tap", 0.2f));
         sound.levelPerfect = Source("LevelPerfect", new AudioClip("levelPerfect", 2f));
         sound.levelComplete = Source("LevelComplete", new AudioClip("levelComplete", 2f));

@@ -29,7 +29,12 @@ public static class Program
     {
         output = output ?? Console.Out;
         Setup();
-        Guard(output, () => Host.LoadScene(scene));
+        // The first frame runs before the player can act.
+        Guard(output, () =>
+        {
+            Host.LoadScene(scene);
+            Host.Step();
+        });
 
         string line;
         while (!Host.Quitting && (line = input.ReadLine()) != null)

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// </summary>
 public static class Scenes
 {
-    public static readonly string[] LegacyLevelIds =
+    static readonly string[] LegacyLevelIds =
     {
         "1_01", "1_02", "1_03", "1_04", "1_05", "1_06", "1_07", "1_08", "1_09", "1_10"
     };
@@ -23,14 +23,9 @@ public static class Scenes
         var figure = Assets.MakeLevel("1_01");
         figure.name = "Level";
         figure.transform.SetParent(holder.transform, false);
-        var controller = figure.GetComponent<FigureController>();
-        controller.isForcedTutorial = false;
-        controller.objectiveGOName = string.Empty;
-        controller.hintTextTerm = string.Empty;
 
         var loader = new GameObject("InitLoader").AddComponent<InitLoader>();
-        loader.PlanesToClick = figure.GetComponentsInChildren<Plane>(true)
-            .Where(p => p.type != PlaneType.Blocked).Take(3).ToArray();
+        loader.PlanesToClick = figure.GetComponentsInChildren<Plane>(true);
 
         var faderIn = new GameObject("FaderIn").AddComponent<Animation>();
         faderIn.enabled = false;
@@ -185,14 +180,12 @@ public static class Scenes
     static TrailerPlaneSequencer.Level MakeTrailerLevel(string levelId)
     {
         var level = Assets.MakeLevel(levelId);
-        var figure = level.GetComponent<FigureController>();
-        figure.objectiveGOName = string.Empty;
         level.SetActive(false);
         return new TrailerPlaneSequencer.Level
         {
             levelPrefab = level,
             chapterId = levelId,
-            planes = figure.forcedTutorialData.planesToClick
+            planes = level.GetComponent<FigureController>().forcedTutorialData.planesToClick
         };
     }
 

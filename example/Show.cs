@@ -93,7 +93,7 @@ public static class Show
 
     /// <summary>
     /// Every figure in the scene: the level being played, the popup's replay, the boot and trailer
-    /// figures. Tiles are named by their path, as `tap` takes them.
+    /// figures. Tiles are named by their path from the level's holder, as `tap` takes them.
     /// </summary>
     static void Levels(List<string> lines)
     {
@@ -117,7 +117,7 @@ public static class Show
                 {
                     state.Add("highlighted");
                 }
-                lines.Add(prefix + PathOf(plane.transform, figure.transform) + ": " + string.Join(" ", state));
+                lines.Add(prefix + PathOf(plane.transform, figure.transform.parent ?? figure.transform) + ": " + string.Join(" ", state));
             }
             if (figure.finished && !figure.isInTutorialPopup)
             {

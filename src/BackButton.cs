@@ -23,7 +23,9 @@ public class BackButton : MonoBehaviour
 
     void Update()
     {
-        // The back key is ignored until saved data loads, and while the tutorial or credits show.
+        // The back key is ignored until saved data loads, while the credits show and while the
+        // tutorial started from Play runs; the one started from Settings registers its own back
+        // action.
         if (!PlayerPrefsExt.DataLoaded)
         {
             return;
@@ -31,7 +33,7 @@ public class BackButton : MonoBehaviour
 
         if (LevelLoader.Instance != null)
         {
-            if (LevelLoader.Instance.tutorialActive || LevelLoader.Instance.creditsVisible)
+            if (LevelLoader.Instance.tutorialActive && !LevelLoader.Instance.tutorialActiveFromSettings || LevelLoader.Instance.creditsVisible)
             {
                 return;
             }

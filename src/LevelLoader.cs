@@ -137,6 +137,8 @@ public class LevelLoader : MonoBehaviour
 
     public void TutorialButtonPressed()
     {
+        // Settings is left for the tutorial, so its back action goes with it.
+        BackButton.Remove(new Action(this.OnBackFromSettingsButton));
         BackButton.Add(new Action(this.GoToMapFromTutorial), (() => !UIAnimator.animActive && !TutorialPopupController.active));
         base.StartCoroutine(this.StartTutorial(false));
     }
