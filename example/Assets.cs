@@ -333,7 +333,7 @@ public static class Assets
         source.AddLanguage("English");
         source.AddLanguage("German");
 
-        source.AddTerm("Title", "Planes", "Planes");
+        source.AddTerm("Title", "Tiles", "Kacheln");
         source.AddTerm("Play", "Play", "Spielen");
         source.AddTerm("Settings", "Settings", "Einstellungen");
         source.AddTerm("Back", "Back", "Zurück");

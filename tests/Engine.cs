@@ -30,11 +30,11 @@ public static class Engine
         Host.Log = Log.Add;
         Errors = new StringWriter();
         Console.SetError(Errors);
-        if (Application.persistentDataPath.Contains("planes-"))
+        if (Application.persistentDataPath.Contains("game-"))
         {
             Directory.Delete(Application.persistentDataPath, true);
         }
-        var folder = Path.Combine(Path.GetTempPath(), "planes-" + Guid.NewGuid().ToString("N"));
+        var folder = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         Application.persistentDataPath = folder;
         if (prefs != null)

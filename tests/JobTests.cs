@@ -316,7 +316,7 @@ public class JobTests
         Assert.Contains("sound: off", run.Show(1));
         Assert.Contains("saved S: 0", run.Show(1));
         Assert.Contains("saved chapter 1: 1_01=3", run.Show(2));
-        Assert.Empty(run.Between(0, 2).Split('\n').Where(l => l.StartsWith("[sound]") && !l.StartsWith("[sound] music_")));
+        Assert.DoesNotContain(run.Between(0, 2).Split('\n'), l => l.StartsWith("[sound]") && !l.StartsWith("[sound] music_"));
         Assert.Contains("[sound] tap", run.Between(2, 3));
         Assert.Contains("sound: on\nmusic: off", run.Show(3));
         Assert.Contains("(muted)", run.Show(3));

@@ -12,7 +12,7 @@ using Xunit;
 /// </summary>
 public sealed class Play : IDisposable
 {
-    public readonly string Folder = Path.Combine(Path.GetTempPath(), "planes-" + Guid.NewGuid().ToString("N"));
+    public readonly string Folder = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
     public string Lang = "en_US.UTF-8";
 
     public Play()

@@ -12,7 +12,6 @@ namespace UnityEngine
         internal bool active = true;
         internal bool keptOnLoad;
         internal bool isAsset;
-        internal bool awake;
         public string tag = "Untagged";
         public Transform transform { get; internal set; }
 
