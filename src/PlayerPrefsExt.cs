@@ -29,6 +29,7 @@ public static class PlayerPrefsExt
             return;
         }
 
+        // The first read loads the saved file.
         PlayerPrefs.HasKey(string.Empty);
         DataLoaded = true;
 

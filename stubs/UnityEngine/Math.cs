@@ -424,20 +424,25 @@ namespace UnityEngine
             {
                 return 0f;
             }
-            if (time <= k[0].time)
+            int i;
+            float t = Locate(k.Length, j => k[j].time, time, out i);
+            return Mathf.LerpUnclamped(k[i].value, k[Math.Min(i + 1, k.Length - 1)].value, t);
+        }
+
+        /// <summary>
+        /// Where time falls among count keys sorted by time: the key at or before it (index) and how
+        /// far toward the next key (0..1); before the first key, the first; past the last, the last.
+        /// </summary>
+        internal static float Locate(int count, Func<int, float> timeAt, float time, out int index)
+        {
+            for (index = 0; index < count - 1; index++)
             {
-                return k[0].value;
-            }
-            for (int i = 1; i < k.Length; i++)
-            {
-                if (time < k[i].time)
+                if (time < timeAt(index + 1))
                 {
-                    float span = k[i].time - k[i - 1].time;
-                    float t = span > 0f ? (time - k[i - 1].time) / span : 1f;
-                    return k[i - 1].value + (k[i].value - k[i - 1].value) * t;
+                    return time <= timeAt(index) ? 0f : (time - timeAt(index)) / (timeAt(index + 1) - timeAt(index));
                 }
             }
-            return k[k.Length - 1].value;
+            return 0f;
         }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
@@ -515,46 +520,18 @@ namespace UnityEngine
             GradientColorKey[] ck = m_ColorKeys;
             if (ck != null && ck.Length > 0)
             {
-                c = ck[ck.Length - 1].color;
-                if (time <= ck[0].time)
-                {
-                    c = ck[0].color;
-                }
-                else
-                {
-                    for (int i = 1; i < ck.Length; i++)
-                    {
-                        if (time < ck[i].time)
-                        {
-                            float span = ck[i].time - ck[i - 1].time;
-                            c = Color.Lerp(ck[i - 1].color, ck[i].color, span > 0f ? (time - ck[i - 1].time) / span : 1f);
-                            break;
-                        }
-                    }
-                }
+                int i;
+                float t = AnimationCurve.Locate(ck.Length, j => ck[j].time, time, out i);
+                c = Color.Lerp(ck[i].color, ck[Math.Min(i + 1, ck.Length - 1)].color, t);
             }
 
             float alpha = 1f;
             GradientAlphaKey[] ak = m_AlphaKeys;
             if (ak != null && ak.Length > 0)
             {
-                alpha = ak[ak.Length - 1].alpha;
-                if (time <= ak[0].time)
-                {
-                    alpha = ak[0].alpha;
-                }
-                else
-                {
-                    for (int i = 1; i < ak.Length; i++)
-                    {
-                        if (time < ak[i].time)
-                        {
-                            float span = ak[i].time - ak[i - 1].time;
-                            alpha = Mathf.Lerp(ak[i - 1].alpha, ak[i].alpha, span > 0f ? (time - ak[i - 1].time) / span : 1f);
-                            break;
-                        }
-                    }
-                }
+                int i;
+                float t = AnimationCurve.Locate(ak.Length, j => ak[j].time, time, out i);
+                alpha = Mathf.Lerp(ak[i].alpha, ak[Math.Min(i + 1, ak.Length - 1)].alpha, t);
             }
             return new Color(c.r, c.g, c.b, alpha);
         }
