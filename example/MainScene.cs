@@ -204,7 +204,6 @@ public static class MainScene
         var scrollGo = UI("MapScroll", mapView, 0, 0, Width, Height);
         var scroll = scrollGo.AddComponent<ScrollRect>();
         scroll.content = UI("MapContent", scrollGo.transform, 0, 0, Width, Height).GetComponent<RectTransform>();
-        scroll.vertical = true;
         var snap = scrollGo.AddComponent<VerticalScrollSnap>();
         snap._scroll_rect = scroll;
 

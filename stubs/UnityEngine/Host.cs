@@ -396,7 +396,7 @@ namespace UnityEngine
         }
 
         /// <summary>Sends a message to every MonoBehaviour on an object, as an animation event does.</summary>
-        public static void SendMessage(GameObject go, string message)
+        internal static void SendMessage(GameObject go, string message)
         {
             foreach (var c in go.components.ToList())
             {

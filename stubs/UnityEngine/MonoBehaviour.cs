@@ -35,10 +35,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled
-        {
-            get { return m_Enabled && gameObject.activeInHierarchy; }
-        }
     }
 
     public class MonoBehaviour : Behaviour
@@ -96,10 +92,6 @@ namespace UnityEngine
             Host.timers.RemoveAll(t => t.owner == this && t.name != null);
         }
 
-        public static void print(object message)
-        {
-            Console.WriteLine(message);
-        }
     }
 
     public class YieldInstruction { }

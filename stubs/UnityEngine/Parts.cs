@@ -19,8 +19,6 @@ namespace UnityEngine
     {
         None = 0,
         Backspace = 8,
-        Tab = 9,
-        Return = 13,
         Escape = 27,
         Space = 32
     }
@@ -28,10 +26,7 @@ namespace UnityEngine
     public enum TouchPhase
     {
         Began,
-        Moved,
-        Stationary,
-        Ended,
-        Canceled
+        Moved
     }
 
     public struct Touch
@@ -39,13 +34,11 @@ namespace UnityEngine
         public TouchPhase phase;
         public Vector2 deltaPosition;
         public Vector2 position;
-        public int fingerId;
     }
 
     public static class Input
     {
         public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && Host.keyDown == key; }
-        public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
         public static bool anyKey { get { return Host.keyDown != KeyCode.None || Host.tapping || Host.touches.Length > 0; } }
         public static int touchCount { get { return Host.touches.Length; } }
         public static Touch[] touches { get { return Host.touches; } }
@@ -149,8 +142,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { Values[key] = value; }
         public static void SetString(string key, string value) { Values[key] = value; }
-        public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
 
         /// <summary>The saved keys and values, for the host's display.</summary>
         public static IEnumerable<KeyValuePair<string, object>> All { get { return Values.ToList(); } }
@@ -174,7 +165,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         public float aspect { get { return (float)Screen.width / Screen.height; } }
@@ -211,7 +201,6 @@ namespace UnityEngine
         [SerializeField] bool m_Enabled = true;
         [SerializeField] Material[] m_Materials = new Material[0];
         public int sortingLayerID;
-        public int sortingOrder;
 
         public bool enabled
         {
@@ -230,12 +219,6 @@ namespace UnityEngine
                 return m_Materials[0];
             }
             set { m_Materials = new[] { value }; }
-        }
-
-        public Material sharedMaterial
-        {
-            get { return material; }
-            set { material = value; }
         }
 
         public Material[] materials
@@ -295,11 +278,6 @@ namespace UnityEngine
             events.Add(new AnimatorEvent { on = triggerOrState, seconds = seconds, message = message });
         }
 
-        public bool HasTrigger(string name)
-        {
-            return triggers.Contains(name);
-        }
-
         public void SetTrigger(string name)
         {
             triggers.Add(name);
@@ -345,7 +323,6 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         public bool isPlaying { get; private set; }
-        public string clip = string.Empty;
 
         public bool Play()
         {
@@ -353,11 +330,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool Play(string animation)
-        {
-            clip = animation;
-            return Play();
-        }
     }
 
     public class AudioClip : Object
@@ -376,9 +348,7 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool mute;
-        public bool loop;
         public float pitch = 1f;
-        public float volume = 1f;
 
         public bool isPlaying { get; private set; }
 
@@ -391,10 +361,6 @@ namespace UnityEngine
             }
         }
 
-        public void Stop()
-        {
-            isPlaying = false;
-        }
     }
 
     public class Canvas : Behaviour { }
@@ -402,8 +368,6 @@ namespace UnityEngine
     public class CanvasGroup : Component
     {
         public float alpha = 1f;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 
     /// <summary>cull is true while the graphic's rect lies wholly outside its parent's rect.</summary>
@@ -435,15 +399,7 @@ namespace UnityEngine
 
     public enum TextAnchor
     {
-        UpperLeft,
-        UpperCenter,
-        UpperRight,
-        MiddleLeft,
-        MiddleCenter,
-        MiddleRight,
-        LowerLeft,
-        LowerCenter,
-        LowerRight
+        UpperLeft
     }
 
     public class GUIStyleState

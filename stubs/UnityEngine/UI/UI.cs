@@ -101,8 +101,6 @@ namespace UnityEngine.UI
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         public RectTransform content;
-        public bool vertical = true;
-        public bool horizontal;
         [SerializeField] float m_VerticalNormalizedPosition = 1f;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
