@@ -398,7 +398,6 @@ namespace UnityEngine
             }
             return 0f;
         }
-
     }
 
     [Serializable]
