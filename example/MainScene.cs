@@ -58,15 +58,17 @@ public static class MainScene
         background.mapDarkImage = Img("MapDarkImage", canvas, 0, 0, Width, Height);
         background.mapDarkImage.color = Color.clear;
 
-        ui.mainView = View("MainView", canvas);
-        ui.settingsView = View("SettingsView", canvas);
-        ui.mapView = View("MapView", canvas);
-        ui.levelView = View("LevelView", canvas);
-        ui.tutorialView = View("TutorialView", canvas);
-        ui.creditsView = View("CreditsView", canvas);
-        ui.languageView = View("LanguageView", canvas);
-        ui.leftHolder = View("LeftHolder", canvas);
-        ui.rightHolder = View("RightHolder", canvas);
+        // The views slide within a holder of their own, under the loading icon and popup blocker.
+        var views = View("Views", canvas);
+        ui.mainView = View("MainView", views);
+        ui.settingsView = View("SettingsView", views);
+        ui.mapView = View("MapView", views);
+        ui.levelView = View("LevelView", views);
+        ui.tutorialView = View("TutorialView", views);
+        ui.creditsView = View("CreditsView", views);
+        ui.languageView = View("LanguageView", views);
+        ui.leftHolder = View("LeftHolder", views);
+        ui.rightHolder = View("RightHolder", views);
 
         // Main
         var main = ui.mainView.transform;
@@ -335,6 +337,7 @@ public static class MainScene
     {
         var image = Img(name, view, 0, y, 300, 150);
         image.transform.localScale = Vector3.one * 1.2f;
+        image.raycastTarget = false;
         var cloud = image.gameObject.AddComponent<Cloud>();
         cloud.LeftDirection = left;
         cloud.ParentRectTransform = view;
@@ -368,9 +371,9 @@ public static class MainScene
         return go;
     }
 
-    static RectTransform View(string name, Transform canvas)
+    static RectTransform View(string name, Transform parent)
     {
-        return UI(name, canvas, 0, 0, Width, Height).GetComponent<RectTransform>();
+        return UI(name, parent, 0, 0, Width, Height).GetComponent<RectTransform>();
     }
 
     static Image Img(string name, Transform parent, float x, float y, float w, float h)

@@ -44,6 +44,11 @@ public static class Program
                 break;
             }
         }
+        // The end of input closes the game as quit does.
+        if (!Host.Quitting)
+        {
+            Execute("quit", output);
+        }
     }
 
     public static void Setup()

@@ -63,12 +63,20 @@ public class VerticalScrollSnap : MonoBehaviour
     }
 
     /// <summary>
-    /// Reparents the page under the scroll's content (keeping its local layout) as the first page.
+    /// Reparents the page under the scroll's content as the first page; the pages stand a screen
+    /// apart, the first at the bottom, so that page p shows at position p / (pages - 1).
     /// </summary>
     public void AddChild(GameObject page)
     {
         page.transform.SetParent(_scroll_rect.content, false);
         page.transform.SetAsFirstSibling();
+        var content = _scroll_rect.content;
+        float height = ((RectTransform)_scroll_rect.transform).sizeDelta.y;
+        content.sizeDelta = new Vector2(content.sizeDelta.x, Pages * height);
+        for (int i = 0; i < Pages; i++)
+        {
+            ((RectTransform)content.GetChild(i)).anchoredPosition = new Vector2(0, (i - (Pages - 1) / 2f) * height);
+        }
     }
 
     /// <summary>

@@ -47,7 +47,7 @@ public class JobTests
     public void Job01_BootTapsDemoLoadsProgressAndSavesOnPauseAndQuit()
     {
         using var play = new Play();
-        var first = play.Start(0, "show", "wait 1.5", "show", "wait 0.7", "show", "pause", "wait 1", "show");
+        var first = play.Start(0, "show", "wait 1.5", "show", "wait 0.7", "show", "wait 1", "show");
         first.AssertClean();
         Assert.Equal(AllLit, States(first.Show(0), "tile "));
         Assert.Equal("Simple dark | Simple dark | Simple lit", States(first.Show(1), "tile "));
@@ -57,24 +57,19 @@ public class JobTests
         Assert.Contains("[scene] loaded 1", first.Between(2, 3));
         Assert.StartsWith("scene: 1", first.Show(3));
 
-        // Saved on pause, before the menu existed: the first-run defaults only.
+        // The end of input closes the game, which saves the first-run defaults and the first launch.
         var saved = play.Saved();
         Assert.Equal(MapController.levelIds.Select(id => id == "1_01" ? "1" : "0"), MapController.levelIds.Select(id => saved[id]));
-        Assert.False(saved.ContainsKey("PP_INIT_LAGUAGE"));
+        Assert.Contains("[app] quit", first.Between(3));
+        Assert.Equal("1", saved["PP_INIT_LAGUAGE"]);
 
-        var edited = saved.ToDictionary(p => p.Key, p => (object)int.Parse(p.Value));
+        var edited = saved.ToDictionary(p => p.Key, p => int.TryParse(p.Value, out int n) ? n : (object)p.Value);
         edited["1_02"] = 1;
         Play.Write(play.Folder, edited);
         var second = play.Start(0, "wait 3.5", "show", "quit");
         second.AssertClean();
-        Assert.Contains("view: Language", second.Show(0));
+        Assert.Contains("view: Main", second.Show(0));
         Assert.Contains("saved chapter 1: 1_01=1 1_02=1 1_03=0", second.Show(0));
-        Assert.Contains("[app] quit", second.Between(0));
-        Assert.Equal("1", play.Saved()["PP_INIT_LAGUAGE"]);
-
-        var third = play.Start(0, "wait 3.5", "show");
-        Assert.Contains("view: Main", third.Show(0));
-        Assert.Contains("saved chapter 1: 1_01=1 1_02=1 1_03=0", third.Show(0));
     }
 
     [Fact]
@@ -243,7 +238,7 @@ public class JobTests
         using var play = new Play();
         play.Seed(p => p.Remove("TUTORIAL"));
         const string tile = "tap LevelHolder/Level/Tile_";
-        var run = play.Start(0, "wait 3.5", "tap PlayButton", "wait 1.5", "show", tile + 1, "wait 0.5", "show",
+        var run = play.Start(0, "wait 3.5", "tap PlayButton", "wait 1.5", "show", tile + 1, "show",
             tile + 2, "wait 4", "show", tile + 1, "wait 0.5", tile + 4, "wait 4", "show",
             "tap MapBackButton", "wait 1", "tap SettingsButton", "wait 1", "tap TutorialButton", "wait 1.5", "show",
             tile + 2, "wait 4", tile + 1, "wait 0.5", tile + 4, "wait 4", "show");
@@ -281,7 +276,7 @@ public class JobTests
         });
         var run = play.Start(0, "wait 3.5", "tap PlayButton", "wait 1", "tap Map_2_01", "wait 2", "show",
             "key Space", "wait 0.1", "show", "wait 1.6", "show", "wait 0.9", "show",
-            "tap PopupOverlay", "wait 1.5", "show", "tap LevelHolder/Level/Tile_3", "wait 0.5", "show");
+            "tap LevelMapButton", "wait 1.5", "show", "tap LevelHolder/Level/Tile_3", "wait 0.5", "show");
         run.AssertClean();
         Assert.Contains("popup: shown\npopup hint: A chain tile passes the flip on to its neighbours", run.Show(0));
         Assert.Equal("Simple lit | Chain lit | Simple lit | Simple lit", States(run.Show(0), "popup tile "));
@@ -290,6 +285,8 @@ public class JobTests
         Assert.Contains("Chain dark", States(run.Show(2), "popup tile "));
         Assert.DoesNotContain("popup tap:", run.Show(2));
         Assert.Contains("popup tap: Tap to continue", run.Show(3));
+        Assert.Contains("nothing to tap: LevelMapButton", run.Between(3, 4));
+        Assert.Contains("view: Level\n", run.Show(4));
         Assert.Contains("popup: hidden", run.Show(4));
         Assert.Contains("objective: Objective_2(Clone), check hidden", run.Show(4));
         Assert.Contains("solved: Level", run.Show(5));

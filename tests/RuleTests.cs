@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using I2.Loc;
 using UnityEngine;
@@ -306,6 +307,15 @@ public class ServiceRules
         Assert.Equal(11, calls);
         Host.PressKey(KeyCode.Escape);
         Assert.True(Host.Quitting);
+    }
+
+    [Fact]
+    public void PauseSavesTheLoadedProgress()
+    {
+        Engine.Game(0, null);
+        Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "playerprefs.txt")));
+        Host.Pause();
+        Assert.Contains("i\t1_01\t1", File.ReadAllLines(Path.Combine(Application.persistentDataPath, "playerprefs.txt")));
     }
 
     [Fact]

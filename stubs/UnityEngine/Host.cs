@@ -556,7 +556,7 @@ namespace UnityEngine
                 {
                     var canvas = target.GetComponentInParent<Canvas>();
                     var raycaster = canvas != null ? canvas.GetComponent<GraphicRaycaster>() : null;
-                    if (selectable.IsInteractable() && (raycaster == null || raycaster.enabled) && OnScreen(target.transform, canvas))
+                    if (selectable.IsInteractable() && (raycaster == null || raycaster.enabled) && OnScreen(target.transform, canvas) && !Covered(target, canvas))
                     {
                         answered = true;
                         selectable.Press();
@@ -566,8 +566,8 @@ namespace UnityEngine
                 {
                     answered = true;
                     SendMessage(target, "OnMouseDown");
-                    SendMessage(target, "OnMouseUp");
                     SendMessage(target, "OnMouseUpAsButton");
+                    SendMessage(target, "OnMouseUp");
                 }
             }
             Step();
@@ -582,7 +582,29 @@ namespace UnityEngine
             {
                 return true;
             }
-            Vector3 p = rect.InverseTransformPoint(target.position);
+            return Within(rect, target.position);
+        }
+
+        /// <summary>
+        /// As the GraphicRaycaster, the tap goes to the topmost graphic: an active raycast-target Image
+        /// drawn later in the canvas that covers the target's point takes it, unless it is the target
+        /// or inside it.
+        /// </summary>
+        static bool Covered(GameObject target, Canvas canvas)
+        {
+            if (canvas == null)
+            {
+                return false;
+            }
+            var drawn = ActiveTree(canvas.gameObject).ToList();
+            var inside = target.GetComponentsInChildren<Image>(true);
+            return drawn.Skip(drawn.IndexOf(target) + 1).SelectMany(o => o.components.OfType<Image>())
+                .Any(i => i.enabled && i.raycastTarget && !inside.Contains(i) && Within(i.rectTransform, target.transform.position));
+        }
+
+        static bool Within(RectTransform rect, Vector3 point)
+        {
+            Vector3 p = rect.InverseTransformPoint(point);
             return Math.Abs(p.x) <= rect.sizeDelta.x / 2 && Math.Abs(p.y) <= rect.sizeDelta.y / 2;
         }
 

@@ -7,6 +7,7 @@ namespace UnityEngine.UI
     public class Graphic : Behaviour
     {
         public Color color = Color.white;
+        public bool raycastTarget = true;
         [NonSerialized] CanvasRenderer renderer;
 
         public RectTransform rectTransform { get { return transform as RectTransform; } }
@@ -109,6 +110,12 @@ namespace UnityEngine.UI
             get { return m_VerticalNormalizedPosition; }
             set
             {
+                // As Unity's, the content moves so that 0 shows its bottom and 1 its top.
+                if (content != null)
+                {
+                    float free = content.sizeDelta.y - ((RectTransform)transform).sizeDelta.y;
+                    content.anchoredPosition = new Vector2(content.anchoredPosition.x, free * (0.5f - value));
+                }
                 if (m_VerticalNormalizedPosition != value)
                 {
                     m_VerticalNormalizedPosition = value;
