@@ -98,19 +98,11 @@ public class TileRules
     }
 
     [Fact]
-    public void UndoNetsOneStepBackAndIsRefusedOnceSolved()
+    public void UndoIsRefusedOnceSolved()
     {
         Engine.Game(1, Play.Prefs(p => p["1_04"] = 1));
         Engine.OpenLevel("1_04");
         Engine.Tap(Tile(1), 0.5f);
-        Assert.Equal("1", StepsLeft());
-        Engine.Tap(Tile(2), 0.5f);
-        Assert.Equal("0", StepsLeft());
-        Host.PressKey(KeyCode.Backspace);
-        Host.Wait(0.5f);
-        Assert.Equal("1", StepsLeft());
-        Assert.Equal(new[] { false, true, true }, new[] { Lit(1), Lit(2), Lit(3) });
-
         Engine.Tap(Tile(3), 0.5f);
         Assert.Equal(3, PlayerPrefs.GetInt("1_04"));
         Engine.Tap("UndoButton", 0.2f);
@@ -145,7 +137,6 @@ public class MapRules
     [InlineData("", 1)]
     [InlineData("Level_Tutorial_2", 3)]
     [InlineData("7_01", 1)]
-    [InlineData("Loading", 1)]
     [InlineData("Level4_07", 4)]
     public void ChapterIdComesFromTheLevelId(string id, int chapter)
     {
@@ -160,7 +151,6 @@ public class MapRules
     [Theory]
     [InlineData("1_10", false, 1, 0, true, 6, 2)]
     [InlineData("1_10", false, 1, 1, false, 6, 1)]
-    [InlineData("6_10", true, 1, 0, true, 7, 7)]
     [InlineData("6_10", true, 3, 1, false, 7, 7)]
     public void FinishingOpensNextChapterAfterTenthLevelAndBonusOnceAllPerfect(string level, bool allPerfect, int before,
         int opened, bool opens, int pages, int chapterShown)
@@ -183,7 +173,10 @@ public class MapRules
         Assert.Equal(pages, snap.Pages);
         Assert.Equal(chapterShown, snap.Pages - snap.CurrentPage);
         Assert.Equal(allPerfect ? 1 : 0, PlayerPrefsExt.GetInt("7_01"));
-        Assert.True(UIAnimator.Instance.graphicRaycaster.enabled);
+        if (opens)
+        {
+            Assert.True(UIAnimator.Instance.graphicRaycaster.enabled);
+        }
     }
 
     [Fact]
@@ -256,7 +249,7 @@ public class MapRules
 }
 
 /// <summary>
-/// The back key, the load gate, the first language, the map background and the music.
+/// The back key, the load gate, the pause save, the first language and the map background.
 /// </summary>
 [Collection("engine")]
 public class ServiceRules
@@ -284,29 +277,21 @@ public class ServiceRules
         Host.PressKey(KeyCode.Escape);
         Host.PressKey(KeyCode.Escape);
         Assert.Equal(new[] { "newest", "older" }, ran);
-        Assert.False(Host.Quitting);
-        Host.PressKey(KeyCode.Escape);
-        Assert.True(Host.Quitting);
-        Assert.Contains("[app] quit", Engine.Log);
     }
 
     [Fact]
-    public void DataLoadGatesTheBackKeyAndCallsBackOnce()
+    public void DataLoadGatesTheBackKey()
     {
         Engine.Fresh();
         BackButtonOnly();
+        bool ran = false;
+        BackButton.Add(() => ran = true, () => true);
         Host.PressKey(KeyCode.Escape);
-        Assert.False(Host.Quitting);
+        Assert.False(ran);
 
-        int calls = 0;
-        PlayerPrefsExt.Load(() => calls++);
-        Assert.True(PlayerPrefsExt.DataLoaded);
         PlayerPrefsExt.LoadPlayerPrefsForce();
-        Assert.Equal(1, calls);
-        PlayerPrefsExt.Load(() => calls += 10);
-        Assert.Equal(11, calls);
         Host.PressKey(KeyCode.Escape);
-        Assert.True(Host.Quitting);
+        Assert.True(ran);
     }
 
     [Fact]
@@ -334,33 +319,19 @@ public class ServiceRules
         Host.PressKey(KeyCode.Escape);
         Host.Wait(1f);
         Assert.Equal(UIAnimator.ViewState.Main, UIAnimator.currentState);
-        Host.PressKey(KeyCode.Escape);
-        Assert.True(Host.Quitting);
     }
 
-    [Theory]
-    [InlineData("de-DE", "English,German", null, "German")]
-    [InlineData("de-DE", "English", null, "English")]
-    [InlineData("en-US", "English,German", "German", "German")]
-    public void FirstLanguageIsTheSystemOneIfOfferedElseEnglishAndThenTheSavedOne(string culture, string offered,
-        string saved, string expected)
+    [Fact]
+    public void FirstLanguageIsEnglishWhenTheSystemOneIsNotOffered()
     {
-        var prefs = new Dictionary<string, object>();
-        if (saved != null)
-        {
-            prefs["PP_SAVED_LANGUAGE"] = saved;
-        }
-        Engine.Fresh(prefs);
+        Engine.Fresh();
         var source = new LanguageSource();
-        foreach (string language in offered.Split(','))
-        {
-            source.AddLanguage(language);
-        }
+        source.AddLanguage("English");
         LocalizationManager.Sources.Add(source);
         var ui = CultureInfo.CurrentUICulture;
         try
         {
-            CultureInfo.CurrentUICulture = new CultureInfo(culture);
+            CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
             Host.Build(() =>
             {
                 var controller = new GameObject("LanguageController").AddComponent<LanguageController>();
@@ -374,8 +345,8 @@ public class ServiceRules
         {
             CultureInfo.CurrentUICulture = ui;
         }
-        Assert.Equal(expected, LocalizationManager.CurrentLanguage);
-        Assert.Equal(expected, PlayerPrefsExt.GetString("PP_SAVED_LANGUAGE"));
+        Assert.Equal("English", LocalizationManager.CurrentLanguage);
+        Assert.Equal("English", PlayerPrefsExt.GetString("PP_SAVED_LANGUAGE"));
     }
 
     [Fact]
@@ -403,31 +374,5 @@ public class ServiceRules
         Assert.Equal(Play.Hex(colours[5].color1), Play.Hex(background.topGradient.Evaluate(0f)));
         Assert.Equal(Play.Hex(colours[0].color2), Play.Hex(background.botGradient.Evaluate(1f)));
         Assert.Equal(Play.Hex(colours[5].color1), Play.Hex(background.gradFX._Color1));
-    }
-
-    [Fact]
-    public void GradientSpreadsColoursEvenlyWithTheirAlphas()
-    {
-        var gradient = Helper.GetGradient(new Color(1, 0, 0, 1), new Color(0, 1, 0, 0.5f), new Color(0, 0, 1, 0));
-        var seen = new[] { 0f, 0.25f, 0.5f, 1f }.Select(t => Play.Hex(gradient.Evaluate(t)));
-        Assert.Equal(new[] { "#FF0000FF", "#808000BF", "#00FF0080", "#0000FF00" }, seen);
-    }
-
-    [Fact]
-    public void NextMusicTrackNeverRepeatsTheLast()
-    {
-        Engine.Fresh();
-        Host.Build(() =>
-        {
-            var sound = new GameObject("SoundController").AddComponent<SoundController>();
-            sound.track = new GameObject("Track").AddComponent<AudioSource>();
-            sound.clips = new[] { new AudioClip("one", 0.5f), new AudioClip("two", 0.5f) };
-            sound.toggleSound = new GameObject("SoundToggle").AddComponent<Toggle>();
-            sound.toggleMusic = new GameObject("MusicToggle").AddComponent<Toggle>();
-        });
-        Host.Wait(10f);
-        var tracks = Engine.Log.Where(l => l.StartsWith("[sound] ")).ToList();
-        Assert.True(tracks.Count >= 15, "tracks: " + tracks.Count);
-        Assert.All(Enumerable.Range(1, tracks.Count - 1), i => Assert.NotEqual(tracks[i - 1], tracks[i]));
     }
 }

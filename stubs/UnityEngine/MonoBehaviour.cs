@@ -63,14 +63,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.owner == this)
-            {
-                routine.done = true;
-            }
-        }
-
         public void StopAllCoroutines()
         {
             Host.StopCoroutines(this);

@@ -82,11 +82,6 @@ namespace UnityEngine
             return (T)Cloner.Clone(original);
         }
 
-        public static Object Instantiate(Object original)
-        {
-            return Cloner.Clone(original);
-        }
-
         public static T FindObjectOfType<T>() where T : Object
         {
             return FindObjectsOfType<T>().FirstOrDefault();

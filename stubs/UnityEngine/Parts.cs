@@ -33,7 +33,6 @@ namespace UnityEngine
     {
         public TouchPhase phase;
         public Vector2 deltaPosition;
-        public Vector2 position;
     }
 
     public static class Input
@@ -224,7 +223,6 @@ namespace UnityEngine
         public Material[] materials
         {
             get { return m_Materials; }
-            set { m_Materials = value; }
         }
     }
 
@@ -256,7 +254,7 @@ namespace UnityEngine
     public class BoxCollider : Collider { }
 
     /// <summary>
-    /// Keeps its triggers and current state. Animation events, given by the host as a clip would
+    /// Keeps its current state. Animation events, given by the host as a clip would
     /// hold them, send a message to the object some seconds after a trigger or state starts.
     /// </summary>
     public class Animator : Behaviour
@@ -270,7 +268,6 @@ namespace UnityEngine
         }
 
         [SerializeField] List<AnimatorEvent> events = new List<AnimatorEvent>();
-        [NonSerialized] readonly HashSet<string> triggers = new HashSet<string>();
         public string state = string.Empty;
 
         public void AddEvent(string triggerOrState, float seconds, string message)
@@ -280,13 +277,11 @@ namespace UnityEngine
 
         public void SetTrigger(string name)
         {
-            triggers.Add(name);
             Begin(name);
         }
 
         public void ResetTrigger(string name)
         {
-            triggers.Remove(name);
         }
 
         public void Play(string stateName)
@@ -296,7 +291,6 @@ namespace UnityEngine
 
         public void Rebind()
         {
-            triggers.Clear();
             state = string.Empty;
         }
 
@@ -322,11 +316,8 @@ namespace UnityEngine
 
     public class Animation : Behaviour
     {
-        public bool isPlaying { get; private set; }
-
         public bool Play()
         {
-            isPlaying = true;
             return true;
         }
 
@@ -350,11 +341,8 @@ namespace UnityEngine
         public bool mute;
         public float pitch = 1f;
 
-        public bool isPlaying { get; private set; }
-
         public void Play()
         {
-            isPlaying = true;
             if (!mute)
             {
                 Host.Log("[sound] " + (clip != null ? clip.name : name));
@@ -444,9 +432,7 @@ namespace UnityEngine.Analytics
 {
     public enum AnalyticsResult
     {
-        Ok,
-        NotInitialized,
-        AnalyticsDisabled
+        Ok
     }
 
     /// <summary>The analytics service: writes each event and its fields to the host's log.</summary>

@@ -20,7 +20,6 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public Sprite sprite;
         public float fillAmount = 1f;
         public bool fillClockwise = true;
     }
