@@ -71,11 +71,12 @@ public class VerticalScrollSnap : MonoBehaviour
         page.transform.SetParent(_scroll_rect.content, false);
         page.transform.SetAsFirstSibling();
         var content = _scroll_rect.content;
+        int pages = Pages;
         float height = ((RectTransform)_scroll_rect.transform).sizeDelta.y;
-        content.sizeDelta = new Vector2(content.sizeDelta.x, Pages * height);
-        for (int i = 0; i < Pages; i++)
+        content.sizeDelta = new Vector2(content.sizeDelta.x, pages * height);
+        for (int i = 0; i < pages; i++)
         {
-            ((RectTransform)content.GetChild(i)).anchoredPosition = new Vector2(0, (i - (Pages - 1) / 2f) * height);
+            ((RectTransform)content.GetChild(i)).anchoredPosition = new Vector2(0, (i - (pages - 1) / 2f) * height);
         }
     }
 

@@ -340,12 +340,7 @@ namespace UnityEngine
         public Keyframe[] keys
         {
             get { return (Keyframe[])m_Keys.Clone(); }
-            set
-            {
-                Keyframe[] copy = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                Array.Sort(copy, (a, b) => a.time.CompareTo(b.time));
-                m_Keys = copy;
-            }
+            set { m_Keys = SortedByTime(value, k => k.time); }
         }
 
         public float Evaluate(float time)
@@ -358,6 +353,16 @@ namespace UnityEngine
             int i;
             float t = Locate(k.Length, j => k[j].time, time, out i);
             return Mathf.LerpUnclamped(k[i].value, k[Math.Min(i + 1, k.Length - 1)].value, t);
+        }
+
+        /// <summary>
+        /// A copy of the keys (none for null) sorted by time.
+        /// </summary>
+        internal static T[] SortedByTime<T>(T[] keys, Func<T, float> timeOf)
+        {
+            T[] copy = keys == null ? new T[0] : (T[])keys.Clone();
+            Array.Sort(copy, (a, b) => timeOf(a).CompareTo(timeOf(b)));
+            return copy;
         }
 
         /// <summary>
@@ -412,30 +417,10 @@ namespace UnityEngine
         [SerializeField] private GradientAlphaKey[] m_AlphaKeys =
             { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public GradientColorKey[] colorKeys
-        {
-            set
-            {
-                GradientColorKey[] copy = value == null ? new GradientColorKey[0] : (GradientColorKey[])value.Clone();
-                Array.Sort(copy, (a, b) => a.time.CompareTo(b.time));
-                m_ColorKeys = copy;
-            }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            set
-            {
-                GradientAlphaKey[] copy = value == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])value.Clone();
-                Array.Sort(copy, (a, b) => a.time.CompareTo(b.time));
-                m_AlphaKeys = copy;
-            }
-        }
-
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
+            m_ColorKeys = AnimationCurve.SortedByTime(colorKeys, k => k.time);
+            m_AlphaKeys = AnimationCurve.SortedByTime(alphaKeys, k => k.time);
         }
 
         public Color Evaluate(float time)
