@@ -44,7 +44,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job01_BootTapsDemoLoadsProgressAndSavesOnPauseAndQuit()
+    public void Job01_BootTapsDemoLoadsProgressAndSavesWhenTheGameEnds()
     {
         using var play = new Play();
         var first = play.Start(0, "show", "wait 1.5", "show", "wait 0.7", "show", "wait 1", "show");
