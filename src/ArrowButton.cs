@@ -101,9 +101,13 @@ public class ArrowButton : MonoBehaviour
 
     void OnDestroy()
     {
-        VerticalScrollSnap.OnSelectionChangeStartEvent.RemoveListener(Hide);
-        VerticalScrollSnap.OnSelectionChangeEndEvent.RemoveListener(Show);
-        VerticalScrollSnap.OnSelectionPageChangedEvent.RemoveListener(Hide);
+        // The scroll snap may already be gone when the scene unloads, and its listeners with it.
+        if (VerticalScrollSnap != null)
+        {
+            VerticalScrollSnap.OnSelectionChangeStartEvent.RemoveListener(Hide);
+            VerticalScrollSnap.OnSelectionChangeEndEvent.RemoveListener(Show);
+            VerticalScrollSnap.OnSelectionPageChangedEvent.RemoveListener(Hide);
+        }
 
         mButton.onClick.RemoveListener(OnClick);
     }

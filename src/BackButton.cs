@@ -6,10 +6,10 @@ using UnityEngine;
 public class BackButton : MonoBehaviour
 {
     /// <summary>
-    /// Keyed by action, and the predicate says whether that action may run now. Adding the same
-    /// action twice throws.
+    /// Keyed by action in the order added, and the predicate says whether that action may run now.
+    /// Adding the same action twice throws.
     /// </summary>
-    static Dictionary<Action, Func<bool>> backActionsList = new Dictionary<Action, Func<bool>>();
+    static OrderedDictionary<Action, Func<bool>> backActionsList = new OrderedDictionary<Action, Func<bool>>();
 
     void Awake()
     {

@@ -82,7 +82,8 @@ public class BackgroundController : MonoBehaviour
         // Only one transition runs at a time. A running one stops where it is, and its onComplete
         // never fires.
         StopAllCoroutines();
-        StartCoroutine(ManualGradientColorChange(animDuration, topGradient, botGradient, new Gradient(), onComplete));
+        // Without a dark gradient the overlay fades to transparent.
+        StartCoroutine(ManualGradientColorChange(animDuration, topGradient, botGradient, Helper.GetGradient(new[] { mapDarkImage.color, Color.clear }), onComplete));
     }
 
     public void StartManualColorChange(float animDuration, Gradient topGradient, Gradient botGradient, Gradient darkGradient, Action onComplete = null)

@@ -176,6 +176,8 @@ public class FigureController : MonoBehaviour
 	{
 		StopAllCoroutines();
 		CancelInvoke();
+		// A level swapped out by Reload takes its back action with it.
+		BackButton.Remove(OnMapButton);
 
 		// Unsubscribes only when the same condition that subscribed still holds.
 		if (CanShowTutorialPopup())
@@ -230,6 +232,8 @@ public class FigureController : MonoBehaviour
 
     void OnTutorialPopupHidden()
     {
+        // The popup hides once, so the subscription ends here, before the level can be completed.
+        TutorialPopupController.onPopupHidden -= OnTutorialPopupHidden;
         // The this != null check skips a destroyed controller still reachable through the static
         // event.
         if (!string.IsNullOrEmpty(objectiveGOName) && this != null)
@@ -330,7 +334,10 @@ public class FigureController : MonoBehaviour
 		}
 
         // add level finished analytics
-        AnalyticsController.Instance.LevelFinished(LevelLoader.LevelId, (int)seconds, _currentScore <= perfectScore ? 1 : 0);
+        if (AnalyticsController.Instance != null)
+        {
+            AnalyticsController.Instance.LevelFinished(LevelLoader.LevelId, (int)seconds, _currentScore <= perfectScore ? 1 : 0);
+        }
 
         if (circleOkGameObject != null)
         {

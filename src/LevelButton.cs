@@ -23,8 +23,8 @@ public class LevelButton : MonoBehaviour
         MapCameraController.active = true;
 
         // The first character of levelId is the chapter key, so ids must begin with a single
-        // chapter digit.
-        var ch = levelId[0].ToString();
+        // chapter digit; a button without an id has no chapter key.
+        var ch = string.IsNullOrEmpty(levelId) ? string.Empty : levelId[0].ToString();
 		var levelStatus = GetStatus ();
 
 		// In a chapter whose key is 1, untouched Start levels become Locked.

@@ -199,8 +199,8 @@ public class MapController : MonoBehaviour
         }
         this.UpdateBackroundGradients(allPerfect);
         this.UpdateScrollRectState(false, false);
-        // Starts on the screen of the newest opened chapter, as in ShowNewChapter.
-        this.verticalScrollSnap.StartingScreen = 7 - this.openedChapters - 1;
+        // Starts on the screen of the newest opened chapter, clamped as in ShowNewChapter.
+        this.verticalScrollSnap.StartingScreen = Mathf.Clamp(7 - this.openedChapters - 1, 0, 7);
     }
 
     private void UpdateBackroundGradients(bool lAllPerfect)

@@ -72,6 +72,8 @@ public class MapLevelButton : MonoBehaviour
     private void OnDestroy()
     {
         LevelLoader.onMap -= new System.Action<bool>(this.Init);
+        // The map goes with its buttons, so an idle wait cut short here can't keep the flag set.
+        MapLevelButton.idlePlaying = false;
     }
 
     private void Init(bool anim)

@@ -677,8 +677,8 @@ public class Plane : MonoBehaviour
         if ( type == PlaneType.Chain && !click )
         {
             // A chain tile flipped by a neighbour acts as if tapped. It doesn't record the move or
-            // check for completion.
-            OnClick(true);
+            // check for completion. An undo stays an undo down the chain.
+            OnClick(true, undo);
         }
 
         if ( type == PlaneType.Twin )

@@ -289,7 +289,7 @@ public class UIAnimator : MonoBehaviour
             levelCamera.transform.localPosition = Vector3.LerpUnclamped(
                 (reverse) ? cameraLeftPosition : cameraRightPosition,
                 Vector3.zero,
-                timer / levelAnimDuration
+                SettingsManager.Instance.levelAnimCurve.Evaluate(timer / levelAnimDuration)
             );
         }
         else if (hideLevel)
@@ -297,7 +297,7 @@ public class UIAnimator : MonoBehaviour
             levelCamera.transform.localPosition = Vector3.LerpUnclamped(
                 Vector3.zero,
                 (reverse) ? cameraLeftPosition : cameraRightPosition,
-                timer / levelAnimDuration
+                SettingsManager.Instance.levelAnimCurve.Evaluate(timer / levelAnimDuration)
             );
         }
     }

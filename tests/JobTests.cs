@@ -174,7 +174,7 @@ public class JobTests
         var run = play.Start(0, "wait 3.5", "tap PlayButton", "wait 1", "tap Map_1_01", "wait 1.5", "show",
             tile + 1, "wait 0.5", "show", "tap UndoButton", "wait 0.5", "show", tile + 3, "key Backspace", "wait 0.5", "show",
             tile + 1, "tap ReloadButton", "wait 1.2", "show", "tap LevelMapButton", "wait 1", "show",
-            "tap Map_1_01", "wait 1.5", tile + 2, "wait 0.5", "show", "wait 2.5", "show");
+            "key Escape", "wait 1", "show", "tap PlayButton", "wait 1", "tap Map_1_01", "wait 1.5", tile + 2, "wait 0.5", "show", "wait 2.5", "show");
         run.AssertClean();
         Assert.Contains("[analytics] level_started user_id=not_initialized level_id=1_01", run.Between(-1, 0));
         Assert.Contains("view: Level", run.Show(0));
@@ -190,11 +190,12 @@ public class JobTests
         }
         Assert.Equal(1, run.Count("[analytics] level_started user_id=not_initialized level_id=1_01", 3, 4));
         Assert.Contains("view: Map", run.Show(5));
-        Assert.Contains("solved: Level", run.Show(6));
-        Assert.Contains("[sound] levelPerfect", run.Between(5, 6));
-        Assert.Matches(@"\[analytics\] level_finished user_id=not_initialized level_id=1_01 seconds=\d+ perfect=1", run.Between(5, 6));
-        Assert.Contains("view: Map", run.Show(7));
-        Assert.Contains("map chapter 1: 1_01=perfect 1_02=available 1_03=locked", run.Show(7));
+        Assert.Contains("view: Main\n", run.Show(6));
+        Assert.Contains("solved: Level", run.Show(7));
+        Assert.Contains("[sound] levelPerfect", run.Between(6, 7));
+        Assert.Matches(@"\[analytics\] level_finished user_id=not_initialized level_id=1_01 seconds=\d+ perfect=1", run.Between(6, 7));
+        Assert.Contains("view: Map", run.Show(8));
+        Assert.Contains("map chapter 1: 1_01=perfect 1_02=available 1_03=locked", run.Show(8));
         Assert.Equal("3", play.Saved()["1_01"]);
     }
 
@@ -368,7 +369,7 @@ public class JobTests
         Assert.DoesNotContain(Colours(Backgrounds[1]), run.Show(1));
         Assert.Contains("level: 2_02", run.Show(2));
         Assert.Contains("solved: Level", run.Show(2));
-        Assert.Contains(Colours(Backgrounds[1]), run.Show(2));
+        Assert.Contains(Colours(Backgrounds[1]) + " dark 0", run.Show(2));
         Assert.Contains("level: 3_02", run.Show(3));
         Assert.Contains("solved: Level", run.Show(3));
         Assert.Contains(Colours(Backgrounds[2]), run.Show(3));

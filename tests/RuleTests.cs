@@ -55,6 +55,19 @@ public class TileRules
         Assert.Equal(new[] { "# -", "- +", "+ -", "- +", "# -" }, steps);
     }
 
+    [Fact]
+    public void UndoThroughAChainLocksItsBlockedNeighbourAgain()
+    {
+        Engine.Fresh();
+        const string layout = "S- C- B-";
+        var figure = Engine.Figure(layout);
+        Engine.TapTile(figure, 0, 0);
+        Assert.Equal("+ + -", Engine.Tiles(figure, layout));
+        Host.PressKey(KeyCode.Backspace);
+        Host.Wait(0.5f);
+        Assert.Equal("- - #", Engine.Tiles(figure, layout));
+    }
+
     [Theory]
     [InlineData("S+ S+", true)]
     [InlineData("S+ S+ . B-", false)]
@@ -171,6 +184,7 @@ public class MapRules
         var snap = UnityEngine.Object.FindObjectOfType<VerticalScrollSnap>();
         Assert.Equal(opens ? 1 : 0, Engine.Count("[sound] chapterUnlock"));
         Assert.Equal(pages, snap.Pages);
+        Assert.InRange(snap.StartingScreen, 0, pages - 1);
         Assert.Equal(chapterShown, snap.Pages - snap.CurrentPage);
         Assert.Equal(allPerfect ? 1 : 0, PlayerPrefsExt.GetInt("7_01"));
         if (opens)
