@@ -16,9 +16,9 @@ public class LevelLoader : MonoBehaviour
     public UIAnimator uiAnimator;
     public Animator initAnimation;
     public Animator holderAnimator;
-    public static Action<bool> onMap = new Action<bool>((bool a) =>
+    public static Action<bool> onMap = (bool a) =>
     {
-    });
+    };
     private Action onCurrentLevelFinish;
     private GameObject currentLevelPrefab;
     private GameObject createdLevel;
@@ -129,7 +129,7 @@ public class LevelLoader : MonoBehaviour
         if (PlayerPrefsExt.HasKey("TUTORIAL"))
         {
             this.uiAnimator.GoTo(UIAnimator.ViewState.Map, true);
-            BackButton.Add(new Action(this.OnMainMapButton), (() => !UIAnimator.animActive));
+            BackButton.Add(this.OnMainMapButton, (() => !UIAnimator.animActive));
             return;
         }
         base.StartCoroutine(this.StartTutorial(true));
@@ -138,8 +138,8 @@ public class LevelLoader : MonoBehaviour
     public void TutorialButtonPressed()
     {
         // Settings is left for the tutorial, so its back action goes with it.
-        BackButton.Remove(new Action(this.OnBackFromSettingsButton));
-        BackButton.Add(new Action(this.GoToMapFromTutorial), (() => !UIAnimator.animActive && !TutorialPopupController.active));
+        BackButton.Remove(this.OnBackFromSettingsButton);
+        BackButton.Add(this.GoToMapFromTutorial, (() => !UIAnimator.animActive && !TutorialPopupController.active));
         base.StartCoroutine(this.StartTutorial(false));
     }
     /// <summary>
@@ -163,7 +163,7 @@ public class LevelLoader : MonoBehaviour
         {
             return;
         }
-        BackButton.Remove(new Action(this.OnMainMapButton));
+        BackButton.Remove(this.OnMainMapButton);
         this.uiAnimator.GoTo(UIAnimator.ViewState.Main, false);
     }
 
@@ -173,7 +173,7 @@ public class LevelLoader : MonoBehaviour
         {
             return;
         }
-        BackButton.Remove(new Action(this.OnLanguageSubmitButton));
+        BackButton.Remove(this.OnLanguageSubmitButton);
         PlayerPrefsExt.Save();
         if (UIAnimator.initLaguage)
         {
@@ -192,7 +192,7 @@ public class LevelLoader : MonoBehaviour
         {
             return;
         }
-        BackButton.Add(new Action(this.OnLanguageSubmitButton), (() => !UIAnimator.animActive));
+        BackButton.Add(this.OnLanguageSubmitButton, (() => !UIAnimator.animActive));
         this.uiAnimator.GoTo(UIAnimator.ViewState.Language, false);
     }
 
@@ -313,7 +313,7 @@ public class LevelLoader : MonoBehaviour
 
     public void GoToMapFromTutorial()
     {
-        BackButton.Remove(new Action(this.GoToMapFromTutorial));
+        BackButton.Remove(this.GoToMapFromTutorial);
         if (this.tutorialActiveFromSettings)
         {
             LevelLoader.onMap(false);
@@ -380,7 +380,7 @@ public class LevelLoader : MonoBehaviour
             return;
         }
         this.uiAnimator.GoTo(UIAnimator.ViewState.Settings, false);
-        BackButton.Add(new Action(this.OnBackFromSettingsButton), (() => !UIAnimator.animActive));
+        BackButton.Add(this.OnBackFromSettingsButton, (() => !UIAnimator.animActive));
     }
 
     public void OnBackFromSettingsButton()
@@ -389,7 +389,7 @@ public class LevelLoader : MonoBehaviour
         {
             return;
         }
-        BackButton.Remove(new Action(this.OnBackFromSettingsButton));
+        BackButton.Remove(this.OnBackFromSettingsButton);
         this.uiAnimator.GoTo(UIAnimator.ViewState.Main, true);
     }
 }

@@ -7,12 +7,12 @@ using UnityEngine;
 /// </summary>
 public class LevelView : MonoBehaviour
 {
-    public static Action onReloadButton = new Action(() =>
+    public static Action onReloadButton = () =>
     {
-    });
-    public static Action onMapButton = new Action(() =>
+    };
+    public static Action onMapButton = () =>
     {
-    });
+    };
     public void ReloadButton()
     {
         LevelView.onReloadButton();

@@ -26,7 +26,7 @@ public class LoadingIcon : MonoBehaviour
                 timer += Time.deltaTime;
                 // The lerp direction follows fillClockwise, so each pass fills from 0 to 1 and the
                 // next pass, after the flip, empties from 1 to 0.
-                this.image.fillAmount = Mathf.Lerp((float)(this.image.fillClockwise ? 0 : 1), (float)(this.image.fillClockwise ? 1 : 0), timer / this.fillStepDuration);
+                this.image.fillAmount = Mathf.Lerp(this.image.fillClockwise ? 0f : 1f, this.image.fillClockwise ? 1f : 0f, timer / this.fillStepDuration);
                 yield return null;
             }
             this.image.fillClockwise = !this.image.fillClockwise;

@@ -18,7 +18,7 @@ public class MapCameraController : MonoBehaviour
     private void Awake()
     {
         // Scales drag deltas to a 1920-pixel-high reference, e.g. 0.5625 on a 1080-pixel screen.
-        this.screenCof = (float)Screen.height / 1920f;
+        this.screenCof = Screen.height / 1920f;
     }
 
     private void Update()

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 /// <summary>
@@ -89,12 +88,12 @@ public class MapController : MonoBehaviour
     private void Start()
     {
         this.InitMap();
-        FigureController.onLevelFinish += new Action<string>(this.UpdateMap);
+        FigureController.onLevelFinish += this.UpdateMap;
     }
 
     private void OnDestroy()
     {
-        FigureController.onLevelFinish -= new Action<string>(this.UpdateMap);
+        FigureController.onLevelFinish -= this.UpdateMap;
     }
 
     private void UpdateMap(string lvlId)

@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,7 +16,7 @@ public class MapLevelButton : MonoBehaviour
 
     private void Awake()
     {
-        this.body = (((Transform)((Graphic)this.bgImage).rectTransform).parent as RectTransform);
+        this.body = this.bgImage.rectTransform.parent as RectTransform;
         this.bodyInitAnchoredPosition = this.body.anchoredPosition;
         this.bgImageParent = this.bgImage.transform.parent;
         this.borderImageParent = this.borderImage.transform.parent;
@@ -66,12 +65,12 @@ public class MapLevelButton : MonoBehaviour
     {
         this.StartIdle();
         this.Init(false);
-        LevelLoader.onMap += new System.Action<bool>(this.Init);
+        LevelLoader.onMap += this.Init;
     }
 
     private void OnDestroy()
     {
-        LevelLoader.onMap -= new System.Action<bool>(this.Init);
+        LevelLoader.onMap -= this.Init;
         // The map goes with its buttons, so an idle wait cut short here can't keep the flag set.
         MapLevelButton.idlePlaying = false;
     }
@@ -196,7 +195,7 @@ public class MapLevelButton : MonoBehaviour
         }
         // Awake is the finish callback, so finishing re-runs the unlock pass for this button's
         // linked levels.
-        LevelLoader.Instance.LoadLevel(this.levelId, new Action(this.Awake));
+        LevelLoader.Instance.LoadLevel(this.levelId, this.Awake);
         yield return new WaitForSeconds(0.5f);
         this.OnLeveLoaded();
         yield break;

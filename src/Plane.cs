@@ -169,10 +169,8 @@ public class Plane : MonoBehaviour
     {
         while ( true )
         {
-            var h1 = HideHighlight(0.5f);
-            yield return h1;
-            var h2 = ShowHighlight(0.5f);
-            yield return h2;
+            yield return HideHighlight(0.5f);
+            yield return ShowHighlight(0.5f);
         }
     }
 

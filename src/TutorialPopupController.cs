@@ -244,10 +244,8 @@ public class TutorialPopupController : MonoBehaviour
     {
         // The overlay is set to solid white so the level appears under cover; Loop then fades it
         // away.
-        yield return StartCoroutine(LevelLoader.Instance.GetLevelPrefab(lvlID, (GameObject _levelPrefab) => {
-            GameObject levelPrefab = _levelPrefab;
-
-            GameObject level = Instantiate(levelPrefab) as GameObject;
+        yield return StartCoroutine(LevelLoader.Instance.GetLevelPrefab(lvlID, (GameObject levelPrefab) => {
+            GameObject level = Instantiate(levelPrefab);
             level.name = "Level";
             level.transform.SetParent(levelHolder);
             level.transform.localPosition = Vector3.zero;
