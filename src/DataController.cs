@@ -20,15 +20,15 @@ public class DataController : MonoBehaviour
 
     void InitialSetup()
     {
-        // First run only: every level is set to 0, then the first level to 1.
+        // First run only: every level is set to Locked, then the first level to Available.
         if (!PlayerPrefsExt.HasKey(MapController.levelIds[0]))
         {
             foreach (string id in MapController.levelIds)
             {
-                PlayerPrefsExt.SetInt(id, 0);
+                PlayerPrefsExt.SetInt(id, (int)MapLevelButton.LevelButtonState.Locked);
             }
 
-            PlayerPrefsExt.SetInt(MapController.levelIds[0], 1);
+            PlayerPrefsExt.SetInt(MapController.levelIds[0], (int)MapLevelButton.LevelButtonState.Available);
         }
 
         Application.targetFrameRate = 60;

@@ -106,8 +106,8 @@ public class MapController : MonoBehaviour
         int nextChapter = chapterToOpen;
         // The bonus chapter opens once every regular level scores 3 and "7_01" has not been
         // unlocked yet.
-        bool bonusUnlock = this.AllPerfect() && PlayerPrefsExt.GetInt("7_01") == 0;
-        bool chapterCompleted = lvlId.Contains("_10") && PlayerPrefsExt.GetInt(chapterToOpen + "_01") == 0;
+        bool bonusUnlock = this.AllPerfect() && PlayerPrefsExt.GetInt("7_01") == (int)MapLevelButton.LevelButtonState.Locked;
+        bool chapterCompleted = lvlId.Contains("_10") && PlayerPrefsExt.GetInt(chapterToOpen + "_01") == (int)MapLevelButton.LevelButtonState.Locked;
         if (chapterCompleted || bonusUnlock)
         {
             // Finishing chapter 6 alone opens nothing; chapter 7 needs all levels perfect.
@@ -118,7 +118,7 @@ public class MapController : MonoBehaviour
             if (bonusUnlock)
             {
                 chapterToOpen = 7;
-                PlayerPrefsExt.SetInt("7_01", 1);
+                PlayerPrefsExt.SetInt("7_01", (int)MapLevelButton.LevelButtonState.Available);
                 PlayerPrefsExt.Save();
             }
             if (chapterToOpen == 8)
@@ -133,11 +133,11 @@ public class MapController : MonoBehaviour
             {
                 this.AddChapter(chapterToOpen);
                 // Screens are in reverse order, so opening chapter 7 scrolls to the top screen.
-                this.verticalScrollSnap.GoToScreen(7 - nextChapter + 1);
+                this.verticalScrollSnap.GoToScreen(CHAPTERS_COUNT - nextChapter + 1);
             }
             else
             {
-                this.verticalScrollSnap.GoToScreen(7 - this.openedChapters);
+                this.verticalScrollSnap.GoToScreen(CHAPTERS_COUNT - this.openedChapters);
             }
             this.verticalScrollSnap.GoToTargetPageImmediately();
             this.verticalScrollSnap.isActive = false;
@@ -153,7 +153,7 @@ public class MapController : MonoBehaviour
     {
         for (int i = 0; i < MapController.levelIds.Length - 1; i++)
         {
-            if (PlayerPrefsExt.GetInt(MapController.levelIds[i]) != 3)
+            if (PlayerPrefsExt.GetInt(MapController.levelIds[i]) != (int)MapLevelButton.LevelButtonState.Perfect)
             {
                 return false;
             }
@@ -164,8 +164,8 @@ public class MapController : MonoBehaviour
     {
         // E.g. 3 opened chapters gives screen 3; the clamp keeps the index in range once all are
         // open.
-        int screenIndex = 7 - this.openedChapters - 1;
-        screenIndex = Mathf.Clamp(screenIndex, 0, 7);
+        int screenIndex = CHAPTERS_COUNT - this.openedChapters - 1;
+        screenIndex = Mathf.Clamp(screenIndex, 0, CHAPTERS_COUNT);
         this.verticalScrollSnap.GoToScreen(screenIndex);
         this.verticalScrollSnap.isActive = true;
         base.Invoke("UnlockMap", 1f);
@@ -183,7 +183,7 @@ public class MapController : MonoBehaviour
         this.AddChapter(1);
         bool allPerfect = this.AllPerfect();
         // Chapters are always added but count as opened only when the previous chapter's "_10"
-        // level scored 2 or 3.
+        // level is Completed or Perfect.
         for (int i = 2; i <= this.chapters.Length; i++)
         {
             if (i == 7 && !allPerfect)
@@ -191,7 +191,7 @@ public class MapController : MonoBehaviour
                 break;
             }
             this.AddChapter(i);
-            if (PlayerPrefsExt.HasKey(i - 1 + "_10") && (PlayerPrefsExt.GetInt(i - 1 + "_10") == 2 || PlayerPrefsExt.GetInt(i - 1 + "_10") == 3))
+            if (PlayerPrefsExt.HasKey(i - 1 + "_10") && (PlayerPrefsExt.GetInt(i - 1 + "_10") == (int)MapLevelButton.LevelButtonState.Completed || PlayerPrefsExt.GetInt(i - 1 + "_10") == (int)MapLevelButton.LevelButtonState.Perfect))
             {
                 this.openedChapters++;
             }
@@ -199,12 +199,12 @@ public class MapController : MonoBehaviour
         this.UpdateBackroundGradients(allPerfect);
         this.UpdateScrollRectState(false, false);
         // Starts on the screen of the newest opened chapter, clamped as in ShowNewChapter.
-        this.verticalScrollSnap.StartingScreen = Mathf.Clamp(7 - this.openedChapters - 1, 0, 7);
+        this.verticalScrollSnap.StartingScreen = Mathf.Clamp(CHAPTERS_COUNT - this.openedChapters - 1, 0, CHAPTERS_COUNT);
     }
 
     private void UpdateBackroundGradients(bool lAllPerfect)
     {
-        this.backgroundController.UpdateMapGradient(7 - ((!lAllPerfect) ? 1 : 0), this.openedChapters);
+        this.backgroundController.UpdateMapGradient(CHAPTERS_COUNT - ((!lAllPerfect) ? 1 : 0), this.openedChapters);
     }
 
     private void AddChapter(int chapterIndex)

@@ -34,9 +34,9 @@ public class MapLevelButton : MonoBehaviour
                 if (!(this.levelButtonsToUnlock[i] == null))
                 {
                     string unlockId = this.levelButtonsToUnlock[i].levelId;
-                    if (PlayerPrefsExt.GetInt(unlockId) == 0)
+                    if (PlayerPrefsExt.GetInt(unlockId) == (int)LevelButtonState.Locked)
                     {
-                        PlayerPrefsExt.SetInt(unlockId, 1);
+                        PlayerPrefsExt.SetInt(unlockId, (int)LevelButtonState.Available);
                     }
                 }
             }
@@ -53,9 +53,9 @@ public class MapLevelButton : MonoBehaviour
                 }
                 string firstLevelId = nextChapter.ToString() + "_01";
                 // The next chapter's first level is opened only if its key already exists.
-                if (PlayerPrefsExt.HasKey(firstLevelId) && PlayerPrefsExt.GetInt(firstLevelId) == 0)
+                if (PlayerPrefsExt.HasKey(firstLevelId) && PlayerPrefsExt.GetInt(firstLevelId) == (int)LevelButtonState.Locked)
                 {
-                    PlayerPrefsExt.SetInt(firstLevelId, 1);
+                    PlayerPrefsExt.SetInt(firstLevelId, (int)LevelButtonState.Available);
                 }
             }
         }
