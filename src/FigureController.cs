@@ -38,7 +38,7 @@ public class FigureController : MonoBehaviour
 		/// Stops at the last plane so counter never runs past the array; the last plane stays
 		/// un-highlighted.
 		/// </summary>
-		public void OnPlainClicked()
+		public void OnPlaneClicked()
 		{
 			GetPlaneToClick().StopIdleHighlight();
 			if (counter == planesToClick.Length - 1)
@@ -308,8 +308,8 @@ public class FigureController : MonoBehaviour
 			return;
 		}
 
-        var liStatus = LevelLoader.LevelId;
-        var liStatusNow = (MapLevelButton.LevelButtonState)PlayerPrefsExt.GetInt(liStatus);
+        var levelId = LevelLoader.LevelId;
+        var liStatusNow = (MapLevelButton.LevelButtonState)PlayerPrefsExt.GetInt(levelId);
         // Finishing within perfectScore steps earns Perfect, otherwise Completed.
         var liStatusNew = _currentScore <= perfectScore ? MapLevelButton.LevelButtonState.Perfect : MapLevelButton.LevelButtonState.Completed;
 
@@ -325,7 +325,7 @@ public class FigureController : MonoBehaviour
 		// A stored Perfect is never downgraded by a later, worse result.
 		if (liStatusNow != MapLevelButton.LevelButtonState.Perfect)
 		{
-            PlayerPrefsExt.SetInt(liStatus, (int)liStatusNew);
+            PlayerPrefsExt.SetInt(levelId, (int)liStatusNew);
 			// Tutorial runs keep the value in memory without forcing a save.
 			if (LevelLoader.Instance != null && !LevelLoader.Instance.tutorialActive && !LevelLoader.Instance.tutorialActiveFromSettings)
 			{

@@ -300,7 +300,7 @@ public class Plane : MonoBehaviour
 
         if ( figureController.isForcedTutorial && IsThisPlaneForced() )
         {
-            figureController.forcedTutorialData.OnPlainClicked();
+            figureController.forcedTutorialData.OnPlaneClicked();
         }
     }
 
