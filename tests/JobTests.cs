@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// One test a job of JOBS.md, each run from the start as a player would: the example in a child
+/// One test a job, each run from the start as a player would: the example in a child
 /// process, fed commands, judged on what `show` and the log print.
 /// </summary>
 public class JobTests
@@ -44,7 +44,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job01_BootTapsDemoLoadsProgressAndSavesWhenTheGameEnds()
+    public void BootTapsDemoLoadsProgressAndSavesWhenTheGameEnds()
     {
         using var play = new Play();
         var first = play.Start(0, "show", "wait 1.5", "show", "wait 0.7", "show", "wait 1", "show");
@@ -73,7 +73,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job02_PreInitHoldsHalfASecondThenOpensMain()
+    public void PreInitHoldsHalfASecondThenOpensMain()
     {
         using var play = new Play();
         var run = play.Start(4, "show", "wait 0.48", "show", "wait 0.25", "show");
@@ -85,7 +85,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job03_FirstLaunchOffersSystemLanguageThenChoiceSwitchesTextsAndLasts()
+    public void FirstLaunchOffersSystemLanguageThenChoiceSwitchesTextsAndLasts()
     {
         using var play = new Play { Lang = "de_DE.UTF-8" };
         var run = play.Start(0, "wait 3.5", "show", "tap Lang_English", "show", "tap LanguageSubmitButton", "wait 1", "show",
@@ -111,7 +111,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job04_ViewsSlideBlendTheBackgroundAndAnswerTheBackKey()
+    public void ViewsSlideBlendTheBackgroundAndAnswerTheBackKey()
     {
         using var play = new Play();
         play.Seed();
@@ -138,7 +138,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job05_MapShowsProgressPagesByArrowsAndOpensOnlyAvailableLevels()
+    public void MapShowsProgressPagesByArrowsAndOpensOnlyAvailableLevels()
     {
         using var play = new Play();
         play.Seed(p =>
@@ -166,7 +166,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job06_PlayLevelFlipsCountsUndoesReloadsAndSolvesPerfect()
+    public void PlayLevelFlipsCountsUndoesReloadsAndSolvesPerfect()
     {
         using var play = new Play();
         play.Seed();
@@ -200,7 +200,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job07_AllPerfectOpensBonusChapterThenCreditsShowOnce()
+    public void AllPerfectOpensBonusChapterThenCreditsShowOnce()
     {
         using var play = new Play();
         play.Seed(p =>
@@ -234,7 +234,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job08_TutorialRunsItsLevelsWithTheTileToTapBlinking()
+    public void TutorialRunsItsLevelsWithTheTileToTapBlinking()
     {
         using var play = new Play();
         play.Seed(p => p.Remove("TUTORIAL"));
@@ -267,7 +267,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job09_ChapterFirstLevelReplaysHintThenShowsObjectiveAndItsCheck()
+    public void ChapterFirstLevelReplaysHintThenShowsObjectiveAndItsCheck()
     {
         using var play = new Play();
         play.Seed(p =>
@@ -295,7 +295,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_MusicTracksFollowAndTogglesSilenceAndSave()
+    public void MusicTracksFollowAndTogglesSilenceAndSave()
     {
         using var play = new Play();
         play.Seed();
@@ -323,7 +323,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_LegacyMapShowsStatesScrollsTogglesSoundOpensLevelsAndExits()
+    public void LegacyMapShowsStatesScrollsTogglesSoundOpensLevelsAndExits()
     {
         using var play = new Play();
         play.Seed(p =>
@@ -356,7 +356,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job12_TrailerSolvesEachLevelAndBlendsChapterColours()
+    public void TrailerSolvesEachLevelAndBlendsChapterColours()
     {
         using var play = new Play();
         var run = play.Start(3, "wait 1.2", "show", "wait 1", "show", "wait 1.5", "show", "wait 3", "show");
@@ -376,7 +376,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job13_OverlaysDrawFrameTimeAndCloudsDriftAndComeBack()
+    public void OverlaysDrawFrameTimeAndCloudsDriftAndComeBack()
     {
         using var play = new Play();
         play.Seed();
@@ -424,7 +424,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job14_JsonInterfaceRoundTripsThroughItsString()
+    public void JsonInterfaceRoundTripsThroughItsString()
     {
         var json = new Score { level = "3_05 \"x\"", taps = 4, perfect = true }.ToJsonString();
         var back = new Score();
@@ -439,7 +439,7 @@ public class JobTests
 public class EngineJobTests
 {
     [Fact]
-    public void Job13_AchievementLabelSetWritesEveryLiveLabel()
+    public void AchievementLabelSetWritesEveryLiveLabel()
     {
         Engine.Fresh();
         TextMesh kept = null;
