@@ -8,7 +8,7 @@ public class ExitButton : MonoBehaviour
     private void OnMouseDown()
     {
         GetComponent<Animator>().Play("Down");
-        Fader.Instance.FadeIn(new Callback(Exit));
+        Fader.Instance.FadeIn(Exit);
         GetComponent<BoxCollider>().enabled = false;
     }
 
